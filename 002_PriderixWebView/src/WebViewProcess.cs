@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows.Forms;
 using NLog;
 using Xilium.CefGlue;
-using Priderix.Model;
 using WindowsPriderix;
 using WindowsPriderix.Services;
 
