@@ -15,7 +15,7 @@ using WindowsPriderix.Services.BrowserServices;
 using Xilium.CefGlue;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: CollectionBehavior(DisableTestParallelization = true, MaxParallelThreads = 1)]
 
 namespace Priderix.Tests
 {
@@ -145,6 +145,7 @@ namespace Priderix.Tests
         public void MailLinksAndExternalLinksLeaveTheView()
         {
             string opened = null;
+            var openMail = PriderixController.OpenMail;
             PriderixController.OpenMail = id => opened = id;
             var view = new WebControlEx { HandledExternalLinks = new HardcodedExternalLinkHandlingConfiguration().GetHandledUrls(), StartUrl = "https://priderix.com/" };
             view.CreateControl();
@@ -152,6 +153,7 @@ namespace Priderix.Tests
             view.LoadURL("outlook:00AB12");
             view.LoadURL("https://win.priderix.com/download");
             RunLoop();
+            PriderixController.OpenMail = openMail;
             Assert.Equal("00AB12", opened);
             Assert.Equal("https://priderix.com/", view.Address);
         }
