@@ -24,7 +24,7 @@ namespace AddinExpress.MSO
 
     public enum ADXRibbons { msrOutlookExplorer = 0x4000 }
 
-    public enum ADXRibbonXControlSize { RibbonControlSizeRegular, RibbonControlSizeLarge }
+    public enum ADXRibbonXControlSize { RibbonControlSizeLarge = 1 }
 
     public interface IRibbonControl
     {
@@ -234,7 +234,7 @@ namespace AddinExpress.OL
 {
     using AddinExpress.MSO;
 
-    public enum ADXOlCachingStrategy { None, JustAdded_StandardFormClass }
+    public enum ADXOlCachingStrategy { JustAdded_StandardFormClass }
 
     [Flags]
     public enum ADXOlExplorerAllowedDropRegions

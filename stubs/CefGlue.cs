@@ -131,15 +131,11 @@ namespace Xilium.CefGlue
 
 	public sealed class CefBrowserHost
 	{
-		private double _zoomLevel;
-
 		public void SendFocusEvent(bool setFocus) { }
 
 		public void SetFocus(bool focus) { }
 
-		public void SetZoomLevel(double value) { _zoomLevel = value; }
-
-		public double GetZoomLevel() { return _zoomLevel; }
+		public void SetZoomLevel(double value) { }
 	}
 
 	public sealed class CefFrame

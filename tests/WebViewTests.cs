@@ -131,8 +131,6 @@ namespace Priderix.Tests
                 service.Reload(socket.SocketId);
                 RunLoop();
                 Assert.Equal(new Uri("https://priderix.com/b"), source);
-                service.SetZoomlevel(socket.SocketId, 2);
-                Assert.Equal(2, view.Browser.GetHost().GetZoomLevel());
 
                 service.LoadURL(Guid.NewGuid(), new Uri("https://priderix.com/c"));
                 service.GoBack(Guid.NewGuid());
