@@ -40,7 +40,7 @@ namespace Priderix.WinForms
             }
         }
 
-        public static bool Report(Exception exception)
+        private static bool Report(Exception exception)
         {
             if (!ErrorMessageReporter.RegistredSources.Any(source => source.IsSourceOf(exception))) return false;
             var description = new ExceptionDescription(exception);
