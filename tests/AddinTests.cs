@@ -156,6 +156,7 @@ namespace Priderix.Tests
             Assert.Equal(configuration.GetHomeUri(), configuration.GetStartupPriderixUri());
             configuration.SetStartupPriderixUri(new Uri("https://priderix.com/tasks"));
             configuration.SetStartupPriderixUri(new Uri("https://example.com/"));
+            configuration.SetStartupPriderixUri(new Uri("https://priderix.com.example.net/"));
             Assert.Equal(new Uri("https://priderix.com/tasks"), configuration.GetStartupPriderixUri());
         }
 

@@ -10,7 +10,8 @@ namespace OutlookPriderix
             if (newAddress == null) return;
             if (GetStartupPriderixUri() == null || newAddress.AbsoluteUri != GetStartupPriderixUri().AbsoluteUri)
             {
-                if (!newAddress.Host.ToLower().Contains("priderix.com")) return;
+                var host = newAddress.Host.ToLower();
+                if (host != "priderix.com" && !host.EndsWith(".priderix.com")) return;
                 Properties.Settings.Default.StartupPriderixUri = newAddress;
                 Properties.Settings.Default.Save();
             }
