@@ -161,9 +161,16 @@ namespace Priderix.Tests
         {
             var received = new ManualResetEventSlim();
             string data = null;
-            EventHandler<ProcessConnectivity.DataRecivedEventArgs> onData = (s, e) => { data = e.Data; received.Set(); };
+            EventHandler<ProcessConnectivity.DataRecivedEventArgs> onData = (s, e) =>
+            {
+                if (e.Data == "first") throw new InvalidOperationException("subscriber failed");
+                data = e.Data;
+                received.Set();
+            };
             ProcessConnectivity.Instance.DataRecived += onData;
             ProcessConnectivity.Instance.StartRead();
+            ProcessConnectivity.Instance.Write("first");
+            Thread.Sleep(1000); // on Mono a text written before the reader listens again is dropped
             ProcessConnectivity.Instance.Write("00AB12");
             Assert.True(received.Wait(5000));
             ProcessConnectivity.Instance.DataRecived -= onData;

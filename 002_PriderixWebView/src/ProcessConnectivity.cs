@@ -83,12 +83,19 @@ namespace WindowsPriderix.Services
 					using (var pipe = new NamedPipeServerStream(PipeName, PipeDirection.In))
 					{
 						pipe.WaitForConnection();
-						string text;
-						using (var reader = new StreamReader(pipe))
+						try
 						{
-							text = reader.ReadToEnd();
+							string text;
+							using (var reader = new StreamReader(pipe))
+							{
+								text = reader.ReadToEnd();
+							}
+							DataRecived?.Invoke(this, new DataRecivedEventArgs(text));
 						}
-						DataRecived?.Invoke(this, new DataRecivedEventArgs(text));
+						catch (Exception ex)
+						{
+							_logger.ErrorException("Reading a text failed.", ex);
+						}
 					}
 				}
 			}
