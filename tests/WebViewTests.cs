@@ -160,17 +160,19 @@ namespace Priderix.Tests
         public void TextWrittenReachesReader()
         {
             var received = new ManualResetEventSlim();
+            var failed = new ManualResetEventSlim();
             string data = null;
             EventHandler<ProcessConnectivity.DataRecivedEventArgs> onData = (s, e) =>
             {
-                if (e.Data == "first") throw new InvalidOperationException("subscriber failed");
+                if (e.Data == "first") { failed.Set(); throw new InvalidOperationException("subscriber failed"); }
                 data = e.Data;
                 received.Set();
             };
             ProcessConnectivity.Instance.DataRecived += onData;
             ProcessConnectivity.Instance.StartRead();
             ProcessConnectivity.Instance.Write("first");
-            Thread.Sleep(1000); // on Mono a text written before the reader listens again is dropped
+            Assert.True(failed.Wait(5000));
+            Thread.Sleep(500); // on Mono a text written before the reader listens again is dropped
             ProcessConnectivity.Instance.Write("00AB12");
             Assert.True(received.Wait(5000));
             ProcessConnectivity.Instance.DataRecived -= onData;
