@@ -82,9 +82,9 @@ namespace WindowsPriderix.Services
 				{
 					using (var pipe = new NamedPipeServerStream(PipeName, PipeDirection.In))
 					{
-						pipe.WaitForConnection();
 						try
 						{
+							pipe.WaitForConnection();
 							string text;
 							using (var reader = new StreamReader(pipe))
 							{
