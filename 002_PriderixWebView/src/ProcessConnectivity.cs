@@ -72,7 +72,7 @@ namespace WindowsPriderix.Services
 		}
 
 		/// <summary>
-		/// Reads one text a connection, until the pipe fails.
+		/// Reads one text a connection, until a pipe can no longer be made.
 		/// </summary>
 		private void Read()
 		{
