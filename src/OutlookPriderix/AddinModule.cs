@@ -321,13 +321,13 @@ namespace OutlookPriderix
             {
                 OutlookJson result = null;
                 if (exp == null || exp.Selection == null || exp.Selection.Count < 1) return result;
-                var item1 = exp.Selection.Item(1) as Outlook.MailItem;
-                var item2 = exp.Selection.Item(1) as Outlook.PostItem;
-                if (item1 != null)
+                var mailItem = exp.Selection.Item(1) as Outlook.MailItem;
+                var postItem = exp.Selection.Item(1) as Outlook.PostItem;
+                if (mailItem != null)
                 {
                     try
                     {
-                        result = new OutlookJson(item1.Subject, item1.EntryID, item1.Body);
+                        result = new OutlookJson(mailItem.Subject, mailItem.EntryID, mailItem.Body);
                     }
                     catch (Exception ex)
                     {
@@ -335,9 +335,9 @@ namespace OutlookPriderix
                         result = null;
                     }
                 }
-                if (item2 != null)
+                if (postItem != null)
                 {
-                    if (result == null) result = new OutlookJson(item2.Subject, item2.EntryID, item2.Body);
+                    if (result == null) result = new OutlookJson(postItem.Subject, postItem.EntryID, postItem.Body);
                 }
                 return result;
             }
@@ -357,8 +357,8 @@ namespace OutlookPriderix
                 do
                 {
                     comparand = @event;
-                    var value2 = (Action<OutlookJson>) Delegate.Combine(comparand, value);
-                    @event = Interlocked.CompareExchange(ref _mailItemSelected, value2, comparand);
+                    var combined = (Action<OutlookJson>) Delegate.Combine(comparand, value);
+                    @event = Interlocked.CompareExchange(ref _mailItemSelected, combined, comparand);
                 }
                 while (@event != comparand);
             }
@@ -369,8 +369,8 @@ namespace OutlookPriderix
                 do
                 {
                     comparand = @event;
-                    var value2 = (Action<OutlookJson>) Delegate.Remove(comparand, value);
-                    @event = Interlocked.CompareExchange(ref _mailItemSelected, value2, comparand);
+                    var remaining = (Action<OutlookJson>) Delegate.Remove(comparand, value);
+                    @event = Interlocked.CompareExchange(ref _mailItemSelected, remaining, comparand);
                 }
                 while (@event != comparand);
             }
@@ -385,8 +385,8 @@ namespace OutlookPriderix
                 do
                 {
                     comparand = @event;
-                    var value2 = (Action<OutlookJson>) Delegate.Combine(comparand, value);
-                    @event = Interlocked.CompareExchange(ref _addMailItem, value2, comparand);
+                    var combined = (Action<OutlookJson>) Delegate.Combine(comparand, value);
+                    @event = Interlocked.CompareExchange(ref _addMailItem, combined, comparand);
                 }
                 while (@event != comparand);
             }
@@ -397,8 +397,8 @@ namespace OutlookPriderix
                 do
                 {
                     comparand = @event;
-                    var value2 = (Action<OutlookJson>) Delegate.Remove(comparand, value);
-                    @event = Interlocked.CompareExchange(ref _addMailItem, value2, comparand);
+                    var remaining = (Action<OutlookJson>) Delegate.Remove(comparand, value);
+                    @event = Interlocked.CompareExchange(ref _addMailItem, remaining, comparand);
                 }
                 while (@event != comparand);
             }
@@ -490,8 +490,8 @@ namespace OutlookPriderix
                 do
                 {
                     comparand = @event;
-                    var value2 = (EventHandler)Delegate.Combine(comparand, value);
-                    @event = Interlocked.CompareExchange(ref _logout, value2, comparand);
+                    var combined = (EventHandler)Delegate.Combine(comparand, value);
+                    @event = Interlocked.CompareExchange(ref _logout, combined, comparand);
                 }
                 while (@event != comparand);
             }
@@ -502,8 +502,8 @@ namespace OutlookPriderix
                 do
                 {
                     comparand = @event;
-                    var value2 = (EventHandler)Delegate.Remove(comparand, value);
-                    @event = Interlocked.CompareExchange(ref _logout, value2, comparand);
+                    var remaining = (EventHandler)Delegate.Remove(comparand, value);
+                    @event = Interlocked.CompareExchange(ref _logout, remaining, comparand);
                 }
                 while (@event != comparand);
             }

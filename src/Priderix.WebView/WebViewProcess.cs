@@ -96,15 +96,15 @@ namespace Priderix.WebView
 				  if (arg.StartsWith("--type=")) return -2;
 				}
 
-				var args2 = WebViewProcessArgs.Parse(args);
+				var processArgs = WebViewProcessArgs.Parse(args);
 				
 				// Create profile directory
-				string tempDirectory = System.IO.Path.Combine(
-					Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), args2.ProfilePath);
-				Directory.CreateDirectory(tempDirectory);
+				string profileDirectory = System.IO.Path.Combine(
+					Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), processArgs.ProfilePath);
+				Directory.CreateDirectory(profileDirectory);
 
 				// Setup logging
-				LogHelper.Configure(System.IO.Path.Combine(tempDirectory, "helper.log"));
+				LogHelper.Configure(System.IO.Path.Combine(profileDirectory, "helper.log"));
 
 				log = LogManager.GetLogger("Main");
 				log.Info("Priderix.Helper starting...");
@@ -115,15 +115,15 @@ namespace Priderix.WebView
 					SingleProcess = false,
 					MultiThreadedMessageLoop = false,
 					#if !DEBUG
-					LogFile = System.IO.Path.Combine(tempDirectory, "CEF.log"),
+					LogFile = System.IO.Path.Combine(profileDirectory, "CEF.log"),
 					LogSeverity = CefLogSeverity.Default,
 					#endif
-					CachePath = System.IO.Path.Combine(tempDirectory, "Cache"),
+					CachePath = System.IO.Path.Combine(profileDirectory, "Cache"),
 				};
 
 				// Create IPC channel
 				log.Trace("Establish IPC...");
-				WebViewHandlerClient.Initialize(args2.ChannelName);
+				WebViewHandlerClient.Initialize(processArgs.ChannelName);
 				WebViewHandlerClient.Current.Ping();
 
 				CefRuntime.Initialize(cefMainArgs, cefSettings, cefApp);
@@ -133,7 +133,7 @@ namespace Priderix.WebView
 				Application.SetCompatibleTextRenderingDefault(false);
 				Application.Idle += (s, e) => { CefRuntime.DoMessageLoopWork(); };
 
-				using (WebViewHelperForm form = new WebViewHelperForm(args2))
+				using (WebViewHelperForm form = new WebViewHelperForm(processArgs))
 				{
 					Application.Run(form);
 				}
@@ -237,11 +237,11 @@ namespace Priderix.WebView
 				}
 				ProcessConnectivity.Instance.Write(outlookId);
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				if (null != logger)
 				{
-					logger.ErrorException("Error while trying to go to outlook", ex2);
+					logger.ErrorException("Error while trying to go to outlook", ex);
 				}
 			}
 		}

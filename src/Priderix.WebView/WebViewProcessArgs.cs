@@ -63,7 +63,7 @@ namespace Priderix.WebView
 			string pidString = GetArgumentString(GetArgumentName(ProcessIdArgumentName));
 			string channelString = GetArgumentString(GetArgumentName(ChannelArgumentName));
 			string profileString = GetArgumentString(GetArgumentName(ProfileArgumentName));
-			string proytypeString = GetArgumentString(GetArgumentName(ProxyTypeArgumentName));
+			string proxyTypeString = GetArgumentString(GetArgumentName(ProxyTypeArgumentName));
 			string proxyaddressString = GetArgumentString(GetArgumentName(ProxyAddressArgumentName));
 			string proxyportString = GetArgumentString(GetArgumentName(ProxyPortArgumentName));
 			foreach (string arg in args)
@@ -85,10 +85,10 @@ namespace Priderix.WebView
 					processArgs.ProfilePath = arg.Substring(profileString.Length);
 					continue;
 				}
-				if (arg.StartsWith(proytypeString))
+				if (arg.StartsWith(proxyTypeString))
 				{
 					int proxyType;
-					if (Int32.TryParse(arg.Substring(proytypeString.Length), out proxyType))
+					if (Int32.TryParse(arg.Substring(proxyTypeString.Length), out proxyType))
 					{
 						processArgs.ProxyType = (ProxyType) proxyType;
 					}
