@@ -430,7 +430,7 @@ namespace OutlookPriderix
 
         private void AddinModule_AddinInitialize(object sender, EventArgs e)
         {
-            PriderixController.OpenMail = new Action<string>(CurrentInstance.FindEmail);
+            PriderixController.OpenMail = CurrentInstance.FindEmail;
 
             // for communication with other instances of addin
             try
@@ -443,8 +443,7 @@ namespace OutlookPriderix
             {
             }
 
-            string fileName = FileName;
-            _sparkle = new Sparkle("https://priderix.com/static/native_apps/outlook_app.xml", fileName);
+            _sparkle = new Sparkle("https://priderix.com/static/native_apps/outlook_app.xml", FileName);
             _sparkle.StartLoop(true);
 
 

@@ -27,8 +27,7 @@ namespace Priderix.WebView
 			fileTarget.CreateDirs = true;
 
       var asyncTarget = new AsyncTargetWrapper(fileTarget, 5000, AsyncTargetWrapperOverflowAction.Block);
-			LogLevel level = LogLevel.Info;
-		  var rule = new LoggingRule("*", level, asyncTarget);
+		  var rule = new LoggingRule("*", LogLevel.Info, asyncTarget);
 			config.LoggingRules.Add(rule);
 			LogManager.Configuration = config;
 		}

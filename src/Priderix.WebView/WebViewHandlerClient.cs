@@ -62,12 +62,11 @@ namespace Priderix.WebView
 					{
 						var binding = new NetNamedPipeBinding();
 						WebViewProcess.ConfigureBinding(binding);
-						var channelFactory =
+						_channelFactory =
 							new ChannelFactory<IWebViewServiceHandler>(
 								binding,
 								new EndpointAddress(
 									WebViewProcess.ServiceBaseAddress + "c/" + _channelName));
-						_channelFactory = channelFactory;
 					}
 
 					_channel = CheckChannel(_channel);
